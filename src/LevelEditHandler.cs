@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class LevelEditHandler : MonoBehaviour
+{
+	void Start()
+	{
+		if (!GameController.instance.levelDesignTest)
+			gameObject.SetActiveRecursively(false);
+	}
+}
