@@ -63,6 +63,7 @@ public class ItemArrayHandler : MonoBehaviour
 						}
 						catch
 						{
+							items[i] = null;
 							Debug.Log("LevelCreation: error parsing level item entry, line #"+(i+1));
 						}
 					}
