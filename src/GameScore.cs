@@ -470,6 +470,8 @@ public class GameScore
 		Hashtable[] ht = scoreParser.ParseString(data, "topscore", "player");
 		_scoresLocal.Clear();
 		_scoresLocal.Fill(ht);
+		int own = _scoresLocal.IndexOf(current.playerName);
+		current.score = (own < 0)? 0 : ((ScoreEntry)_scoresLocal[own]).score;
 	}
 
 	void PutLocal()

@@ -51,7 +51,13 @@ public static class Host {
 				Console.WriteLine("unknown command " + command + "; commands: press NAME, type TEXT, tap, wait SECONDS, show, unfocus, quit");
 				return true;
 		}
+		string scene = Engine.loadedScene;
+		if (Engine.loadingScene != null) {
+			Console.WriteLine("loading " + Engine.loadingScene);
+			foreach (UIPanel p in UnityEngine.Object.FindObjectsOfType(typeof(UIPanel))) Console.WriteLine("panel " + p.name);
+		}
 		Engine.Run(Settle);
+		if (Engine.loadedScene != scene) Console.WriteLine("scene " + Engine.loadedScene);
 		return !Engine.quitRequested;
 	}
 

@@ -259,6 +259,7 @@ namespace UnityEngine {
 
 		public static string[] layers = new string[32];
 		public static string loadedScene { get; private set; }
+		public static string loadingScene { get { return pendingScene; } }
 		public static bool quitRequested { get; internal set; }
 		public static List<Exception> errors = new List<Exception>();
 
