@@ -220,7 +220,7 @@ public static class Scenes {
 		Sprite(pingu, 0.2f, 0.2f);
 		Box(pingu, false);
 		Rigidbody body = pingu.AddComponent<Rigidbody>();
-		body.mass = 0.12f;
+		body.mass = 1;
 		body.drag = 0.05f;
 		Audio(pingu, null);
 		pingu.AddComponent<exSpriteAnimation>().animations = new exSpriteAnimClip[] { Clip("pinguFly", 0.5f, null, 0), Clip("pinguLand", 0.5f, null, 0), Clip("pinguCrash", 0.5f, null, 0) };
@@ -302,7 +302,7 @@ public static class Scenes {
 		Audio(catapult, null);
 		CatapultHandler catapultCtrl = catapult.AddComponent<CatapultHandler>();
 		catapultCtrl.launchAnimation = launchClip;
-		catapultCtrl.catapultForce = 1.5f;
+		catapultCtrl.catapultForce = 12.5f;
 		catapultCtrl.sounds = new AudioClip[] { new AudioClip("catapultReady", 1) };
 
 		GameObject beach = Obj("Beach", null, 0, -0.5f);

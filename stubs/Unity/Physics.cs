@@ -92,7 +92,7 @@ namespace UnityEngine {
 				if (!((Rigidbody)c).sleeping) ((Rigidbody)c).Step(dt);
 			}
 			List<Collider> cols = Colliders();
-			HashSet<KeyValuePair<Collider, Collider>> now = new HashSet<KeyValuePair<Collider, Collider>>();
+			List<KeyValuePair<Collider, Collider>> now = new List<KeyValuePair<Collider, Collider>>();
 			for (int i = 0; i < cols.Count; i++) {
 				for (int j = i + 1; j < cols.Count; j++) {
 					Collider a = cols[i], b = cols[j];
@@ -106,7 +106,7 @@ namespace UnityEngine {
 				p.Key.gameObject.SendMessage("OnTriggerEnter", p.Value);
 				p.Value.gameObject.SendMessage("OnTriggerEnter", p.Key);
 			}
-			touching = now;
+			touching = new HashSet<KeyValuePair<Collider, Collider>>(now);
 		}
 
 		static bool Overlap(Bounds a, Bounds b) {
