@@ -115,7 +115,7 @@ public class HelpPanelHandler : MonoBehaviour
 	
 	public void OnQuitPressed()
 	{
-		masterCtrl.gameObject.SendMessage("OnAboutPanelQuitPressed");
+		masterCtrl.gameObject.SendMessage("OnHelpPanelQuitPressed");
 	}
 	
 }

@@ -11,6 +11,8 @@ static class Play {
 	static readonly string prefs = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId + ".prefs");
 
 	// starts the Player afresh with these preferences ("key=value", a number is an int)
+	static Play() { AppDomain.CurrentDomain.ProcessExit += (s, e) => File.Delete(prefs); }
+
 	public static string Begin(params string[] settings) {
 		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", prefs);
