@@ -80,6 +80,10 @@ public class GameTests {
 		Play.Do("wait 1");
 		BirdHandler bird = Catch("Birds");
 		Assert.Same(bird.transform, Play.Find<PinguHandler>().transform.parent);
+		BirdHandler stray = Array.Find(All<BirdHandler>(), b => b != bird);
+		stray.transform.position = new Vector3(Camera.main.transform.position.x + 100, 2, 0);
+		Play.Do("wait 0.2");
+		Assert.True(Mathf.Abs(stray.transform.position.x - Camera.main.transform.position.x) < 2 * game.camViewWidth);
 		Assert.Contains("sound: birdFlap", Play.Do("tap"));
 		Play.Do("wait 0.2");
 		Assert.Contains("bar energyBar: 0.9", Play.Show());
