@@ -44,6 +44,16 @@ public static class Scenes {
 
 	static UIPanel Panel(string name, Transform parent) { return Obj(name, parent).AddComponent<UIPanel>(); }
 
+	// a panel with a manager of its pages and its Forward, Back and Quit buttons
+	static UIPanel PagedPanel(string name, Transform parent, out Transform pages) {
+		UIPanel panel = Panel(name + "Panel", parent);
+		pages = Obj(name + "Pages", panel.transform).AddComponent<UIPanelManager>().transform;
+		Control<UIButton>(name + "ForwardButton", panel.transform, null, "OnForwardPressed");
+		Control<UIButton>(name + "BackButton", panel.transform, null, "OnBackwardPressed");
+		Control<UIButton>(name + "QuitButton", panel.transform, null, "OnQuitPressed");
+		return panel;
+	}
+
 	static AudioSource Audio(GameObject go, string clip) {
 		AudioSource a = go.AddComponent<AudioSource>();
 		a.clip = clip == null ? null : new AudioClip(clip, 1);
@@ -163,31 +173,23 @@ public static class Scenes {
 
 		ScorePanel(panels).masterCtrl = launch;
 
-		UIPanel about = Panel("aboutPanel", panels);
-		AboutPanelHandler aboutCtrl = about.gameObject.AddComponent<AboutPanelHandler>();
+		Transform aboutPages;
+		AboutPanelHandler aboutCtrl = PagedPanel("about", panels, out aboutPages).gameObject.AddComponent<AboutPanelHandler>();
 		aboutCtrl.masterCtrl = launch;
-		Transform aboutPages = Obj("aboutPages", about.transform).AddComponent<UIPanelManager>().transform;
 		UIPanel aboutPage = Panel("aboutPage1", aboutPages);
 		aboutCtrl.headerText = Text("aboutHeader", aboutPage.transform, "");
 		aboutCtrl.bodyText = Text("aboutBody", aboutPage.transform, "");
 		Panel("aboutPage2", aboutPages);
-		Control<UIButton>("aboutForwardButton", about.transform, null, "OnForwardPressed");
-		Control<UIButton>("aboutBackButton", about.transform, null, "OnBackwardPressed");
-		Control<UIButton>("aboutQuitButton", about.transform, null, "OnQuitPressed");
 
-		UIPanel help = Panel("helpPanel", panels);
-		HelpPanelHandler helpCtrl = help.gameObject.AddComponent<HelpPanelHandler>();
+		Transform helpPages;
+		HelpPanelHandler helpCtrl = PagedPanel("help", panels, out helpPages).gameObject.AddComponent<HelpPanelHandler>();
 		helpCtrl.masterCtrl = launch;
-		Transform helpPages = Obj("helpPages", help.transform).AddComponent<UIPanelManager>().transform;
 		UIPanel classic = Panel("helpClassicPage", helpPages);
 		helpCtrl.headerText = Text("helpHeader", classic.transform, "");
 		helpCtrl.bodyText = Text("helpBody", classic.transform, "");
 		UIPanel extended = Panel("helpExtendedPage", helpPages);
 		helpCtrl.headerTextExtended = Text("helpHeaderExtended", extended.transform, "");
 		helpCtrl.bodyTextExtended = Text("helpBodyExtended", extended.transform, "");
-		Control<UIButton>("helpForwardButton", help.transform, null, "OnForwardPressed");
-		Control<UIButton>("helpBackButton", help.transform, null, "OnBackwardPressed");
-		Control<UIButton>("helpQuitButton", help.transform, null, "OnQuitPressed");
 
 		Panel("guiLoadingScreenPanel", panels);
 	}

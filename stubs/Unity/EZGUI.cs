@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public struct POINTER_INFO {
-	public enum INPUT_EVENT { NO_CHANGE, PRESS, RELEASE, TAP }
+	public enum INPUT_EVENT { PRESS }
 	public INPUT_EVENT evt;
 	public UIControl targetObj;
 }

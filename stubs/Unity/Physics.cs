@@ -73,8 +73,6 @@ namespace UnityEngine {
 
 	public struct RaycastHit {
 		public float distance;
-		public Vector3 point;
-		public Collider collider;
 	}
 
 	public static class Physics {
@@ -128,8 +126,6 @@ namespace UnityEngine {
 					&& (!hit || near < hitInfo.distance)) {
 					hit = true;
 					hitInfo.distance = near;
-					hitInfo.point = origin + direction * near;
-					hitInfo.collider = c;
 				}
 			}
 			return hit;
@@ -255,9 +251,7 @@ namespace UnityEngine {
 
 	public class Animation : Behaviour {
 		public AnimationClip clip;
-		[NonSerialized] float started = -1;
-		public bool isPlaying { get { return clip != null && started >= 0 && Time.time - started < clip.length; } }
-		public bool Play() { started = Time.time; return clip != null; }
+		public bool Play() { return clip != null; }
 	}
 
 	// speaker stand-ins: every sound played prints "sound: <clip>"
