@@ -12,6 +12,7 @@ public static class Scenes {
 		Engine.layers[9] = "SpeedBird";
 		Engine.layers[10] = "Beach";
 		Engine.layers[11] = "Pingu";
+		Physics.gravity = new Vector3(0, -2, 0); // the project's physics settings: a flapped bird holds the pingu up
 		Engine.Register("scene_Launch", BuildLaunch);
 		Engine.Register("scene_Game", BuildGame);
 	}
@@ -304,7 +305,7 @@ public static class Scenes {
 		Audio(catapult, null);
 		CatapultHandler catapultCtrl = catapult.AddComponent<CatapultHandler>();
 		catapultCtrl.launchAnimation = launchClip;
-		catapultCtrl.catapultForce = 12.5f;
+		catapultCtrl.catapultForce = 8;
 		catapultCtrl.sounds = new AudioClip[] { new AudioClip("catapultReady", 1) };
 
 		GameObject beach = Obj("Beach", null, 0, -0.5f);

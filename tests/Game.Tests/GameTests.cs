@@ -19,9 +19,9 @@ public class GameTests {
 		Assert.Contains(game.gameState, states);
 	}
 
-	// no more birds: the pingu flies alone
+	// no more birds, none still to come: the pingu flies alone
 	static void ClearSky() {
-		game.birdMaxCount = 0;
+		game.StopCoroutine("BirdLauncher");
 		foreach (BirdHandler b in UnityEngine.Object.FindObjectsOfType(typeof(BirdHandler))) UnityEngine.Object.DestroyImmediate(b.gameObject);
 	}
 
@@ -94,6 +94,16 @@ public class GameTests {
 		WaitFor(State.UserActionRequired);
 		Assert.Matches("text signPostLabel: [0-9.]+", Play.Show());
 		Assert.True(Play.Find<PinguHandler>().renderer.enabled);
+	}
+
+	[Fact]
+	public void FlappingInRhythmKeepsTheCarryingBirdUp() {
+		StartGame();
+		Play.Do("wait 1");
+		BirdHandler bird = Catch("Birds");
+		for (int i = 0; i < 15; i++) Play.Do("tap", "wait 0.2");
+		Assert.Equal(State.PinguFlying, game.gameState);
+		Assert.True(bird.transform.position.y > 1);
 	}
 
 	[Fact]
