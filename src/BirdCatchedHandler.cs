@@ -219,6 +219,7 @@ public class BirdCatchedHandler : MonoBehaviour {
 					if (otherBird.DoCatchPingu(birdCtrl.catchedPinguCtrl)) {
 						collider.enabled = true; // if pingu is successfully transferred
 						birdCtrl.catchedPinguCtrl = null;
+						birdCtrl.carryPingu = false;
 						birdCtrl.PlayAnimationClip(BirdHandler.animTag.Default);
 						CleanUpAndRemove();
 					}

@@ -17,7 +17,7 @@ public class BirdHandler : MonoBehaviour {
 	[HideInInspector]public GameController gameCtrl;
 	
 	[HideInInspector]public PinguHandler catchedPinguCtrl = null;
-	bool carryPingu = false;
+	[HideInInspector]public bool carryPingu = false;
 	private BirdCatchedHandler birdCatchedCtrl = null;
 
 	private exSpriteAnimation spriteAnim;
@@ -87,7 +87,8 @@ public class BirdHandler : MonoBehaviour {
 			
 			// now make story-ending controlled bird
 			birdCatchedCtrl = gameObject.AddComponent<BirdCatchedHandler>();
-			birdCatchedCtrl.weight = baseWeight;
+			birdCatchedCtrl.rigidbody.mass = birdCatchedCtrl.weight = baseWeight;
+			tmpVec3 = pingu.rigidbody ? pingu.rigidbody.velocity : Vector3.zero;
 			birdCatchedCtrl.rigidbody.AddForce(tmpVec3*3, ForceMode.Impulse);
 
 			gameCtrl.controlledBird = birdCatchedCtrl;

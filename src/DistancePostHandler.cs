@@ -32,8 +32,8 @@ public class DistancePostHandler : MonoBehaviour {
 
 	public float distance {
 		set {
-			bubbleSprite.Color = (value < midValue) ? Color.Lerp(lowColor,midColor,(value - lowValue) / (highValue - lowValue)) :
-					Color.Lerp(midColor,highColor,(value - lowValue) / (highValue - lowValue));
+			bubbleSprite.Color = (value < midValue) ? Color.Lerp(lowColor,midColor,(value - lowValue) / (midValue - lowValue)) :
+					Color.Lerp(midColor,highColor,(value - midValue) / (highValue - midValue));
 			label.Text = value.ToString("F1");
 
 			if (value < (midValue + lowValue)/2.0f) {

@@ -370,8 +370,10 @@ public class GameController : MonoBehaviour {
     /// </summary>
     public void OnGuiPausePressed() {
         switch(_gameState) {
-        case stateTag.GamePaused:
         case stateTag.ResultsShowing:
+            // game is over: nothing to pause or resume
+            break;
+        case stateTag.GamePaused:
             // Resume unpaused game state
             Time.fixedDeltaTime = prePauseFixedDeltaTime;
             Time.timeScale = 1.0f;
@@ -677,13 +679,13 @@ public class GameController : MonoBehaviour {
     #region lifecycle_Callbacks
 
     void OnApplicationPause(bool pause) {
-        if(pause) {
+        if(pause && _gameState != stateTag.GamePaused) {
             Debug.Log("User initiated pause ... pausing");
             OnGuiPausePressed();
         }
     }
     void OnApplicationFocus(bool hasFocus) {
-        if(!hasFocus) {
+        if(!hasFocus && _gameState != stateTag.GamePaused) {
             Debug.Log("Game lost Focus ... pausing");
             OnGuiPausePressed();
         }

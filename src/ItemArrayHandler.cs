@@ -69,7 +69,8 @@ public class ItemArrayHandler : MonoBehaviour
 					}
 					else { Debug.Log("LevelCreation: error in level-description, line #"+(i+1)); }
 				}
-				maxDistanceDelta = items[i-1].positionAtDistance / itemCount;
+				Item last = Array.FindLast(items, item => item != null);
+				maxDistanceDelta = (last != null)? last.positionAtDistance / itemCount : 0;
 			}
 			else
 			{ Debug.Log("LevelCreation: error in level-description header..."); }
@@ -130,9 +131,10 @@ public class ItemArrayHandler : MonoBehaviour
 			iterator++;
 			return items[iterator-1];
 		}
-		else if (AutoLoop)
+		else if (AutoLoop && items.Length > 0)
 		{
-			_distanceOffset += items[iterator-1].positionAtDistance + maxDistanceDelta;
+			Item last = Array.FindLast(items, item => item != null);
+			_distanceOffset += ((last != null)? last.positionAtDistance : 0) + maxDistanceDelta;
 			iterator = 0;
 			return items[iterator];
 		}

@@ -80,13 +80,13 @@ public class MessagePanelHandler : MonoBehaviour {
 	public string panelHeader 
 	{
 		get { return headerText.Text; }
-		set { headerText.Text = value.Substring(0, Mathf.Min(value.Length,maxBodyTextLength)); }
+		set { headerText.Text = value; }
 	}
 	
 	public string panelBody 
 	{
 		get { return bodyText.Text; }
-		set { bodyText.Text = value; }
+		set { bodyText.Text = value.Substring(0, Mathf.Min(value.Length,maxBodyTextLength)); }
 	}
 	
 	public buttonId lastButtonPressed { get { return _lastButtonPressed; } }

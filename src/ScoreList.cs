@@ -50,8 +50,8 @@ public class ScoreList : ArrayList
 			ScoreEntry se = new ScoreEntry(srcentry);
 			Insert(insertIdx,se);
 			// if we get too long, ie. more than maxcount, drop last
-			if ( Count > ScoreListLength ) RemoveAt(Count - 1);
 			Sort();
+			if ( Count > ScoreListLength ) RemoveAt(Count - 1);
 		}
 	}
 	
@@ -89,7 +89,7 @@ public class ScoreList : ArrayList
 		s += "\t<" + groupname + " baserank=\"" + baseRank + "\">\n" ;				
 		foreach (ScoreEntry se in this) {
 			s += 	"\t\t<player " +
-					"name=\"" + se.playerName + "\" " +
+					"name=\"" + System.Security.SecurityElement.Escape(se.playerName) + "\" " +
 					"score=\"" + se.score + "\" " +
 					"gamesplayed=\"" + se.gamesPlayed + "\" " +
 					"playedwhen=\"" + se.playedWhen + "\"/>\n";

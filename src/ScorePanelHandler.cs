@@ -104,6 +104,7 @@ public class ScorePanelHandler : MonoBehaviour {
 				}
 			}
 			classicModeButton.controlIsEnabled = extendedModeButton.controlIsEnabled = value;
+			_modeButtonsEnabled = value;
 		}
 	}
 
@@ -198,7 +199,7 @@ public class ScorePanelHandler : MonoBehaviour {
 		{
 			index = Mathf.Min(scoreScrollList.Count-1, index-1);
 
-			scoreScrollList.ScrollPosition = Mathf.Clamp((index / (scoreScrollList.Count - 6f)), 0, 1f);
+			scoreScrollList.ScrollPosition = (scoreScrollList.Count > 6)? Mathf.Clamp((index / (scoreScrollList.Count - 6f)), 0, 1f) : 0;
 			scoreScrollList.SetSelectedItem(index);
 			if(scoreScrollList.SelectedItem != null){
 				scoreScrollList.SelectedItem.gameObject.GetComponent<ScoreListEntryHandler>().highlight = true;
@@ -281,6 +282,7 @@ public class ScorePanelHandler : MonoBehaviour {
 							}
 						} else {
 							ShowOnlineAcceptMessage();
+							return;
 						}
 					break;
 					
@@ -306,6 +308,7 @@ public class ScorePanelHandler : MonoBehaviour {
 							}
 						} else {
 							ShowOnlineAcceptMessage();
+							return;
 						}
 					break;
 

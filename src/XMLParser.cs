@@ -3,7 +3,7 @@ using System.Collections;
 using System.Text;
 
 public class XMLParser {
-	const char spaceProtector = '_';
+	const char spaceProtector = '\u001f';
 
 	public Hashtable[] ParseString(string xmlstring, string groupname, string itemtag){
 		ArrayList a = new ArrayList();
@@ -49,7 +49,7 @@ public class XMLParser {
 
 	Hashtable GetElementAttributes(string xmlstring, string aElementName) {
 		int start = xmlstring.IndexOf( "<" + aElementName + " " );
-		int end = xmlstring.IndexOf( "/>" );
+		int end = xmlstring.IndexOf( "/>", Math.Max(start, 0) );
 		
 		if( start > -1 && end > start) {
 			
@@ -61,7 +61,7 @@ public class XMLParser {
 			string attr = xmlstring.Substring( offset, length );
 		
 			attr = attr.Trim();
-			string[] pairs = attr.Split(' ');
+			string[] pairs = attr.Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
 			for (int i = 0; i < pairs.Length; ++i) {
 				string aKeyValuePair = pairs[i].ToString();
 				
@@ -70,10 +70,10 @@ public class XMLParser {
 				
 				if(aKeyValuePair != "/"){
 					// get key/value from pair
-					string[] simplePair = aKeyValuePair.Split('=');
+					string[] simplePair = aKeyValuePair.Split(new char[] {'='}, 2);
 					string key = simplePair[0].ToString();
 					string val  = simplePair[1].ToString();
-					attributes[key] = val.Substring(1, val.Length-2);
+					attributes[key] = val.Substring(1, val.Length-2).Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
 				}
 			}
 			return attributes; 
@@ -89,7 +89,7 @@ public class XMLParser {
 			
 			if(s > -1){
 				s += attribute.Length+2;
-				int e = xmlstring.IndexOf("\"", s+1);
+				int e = xmlstring.IndexOf("\"", s);
 				
 				if( e > s) {
 					return xmlstring.Substring(s, e-s);
@@ -120,7 +120,7 @@ public class XMLParser {
 
 	string RemoveItemTag(string xmlstring, string tagstring){
 		int s = xmlstring.IndexOf( "<" + tagstring + " " );
-		int e = xmlstring.IndexOf( "/>" );
+		int e = xmlstring.IndexOf( "/>", Math.Max(s, 0) );
 
 		if( s > -1 && e > s) {
 			int offset = e+2;
@@ -158,13 +158,12 @@ public class XMLParser {
 	}
 
 	string RemoveXMLDoctypeTag(string xmlstring){
-		int e = xmlstring.IndexOf( ">" );
 		int s = xmlstring.IndexOf( "<!DOCTYPE" );
+		int e = xmlstring.IndexOf( ">", Math.Max(s, 0) );
 		
-		if( e > -1 && s > e) {
+		if( s > -1 && e > s) {
 			int offset = e+1;
-			int length = s-offset;
-			xmlstring = xmlstring.Substring(offset, length);
+			xmlstring = xmlstring.Substring(0, s) + xmlstring.Substring(offset);
 		}
 		return xmlstring;
 	}

@@ -65,7 +65,14 @@ public class GameTests {
 		Assert.Contains("sprite PinguDeath(Clone)", screen);
 		Assert.Contains("(hidden)", screen);
 		Assert.Matches("text distanceText: DISTANCE: 0*[1-9]", screen);
-		Assert.Matches("sprite SignPost\\(Clone\\): RGBA\\(1.00, 0.[0-9]+, 0.00, 1.00\\)\ntext signPostLabel: [1-9][0-9.]+\n", screen);
+		Assert.Matches("sprite SignPost\\(Clone\\): RGBA\\(1.00, 0.[0-9]+, 0.0[0-9], 1.00\\)\ntext signPostLabel: [1-9][0-9.]+\n", screen);
+		// either side of the middle threshold the post shows nearly the middle colour
+		DistancePostHandler post = Play.Find<DistancePostHandler>();
+		foreach (float d in new[] { post.midValue - 1, post.midValue + 1 }) {
+			post.distance = d;
+			Color c = post.GetComponent<SimpleSprite>().Color;
+			Assert.True(Mathf.Abs(c.r - post.midColor.r) + Mathf.Abs(c.g - post.midColor.g) < 0.05f);
+		}
 		Assert.Matches("text scoreText: TOTAL: 0*[1-9]", screen);
 		string next = Play.Do("tap", "wait 1.5");
 		Assert.Contains("sound: click", next);
@@ -123,6 +130,9 @@ public class GameTests {
 		Assert.Contains("text resultsScoreText: " + total + "\n", screen);
 		Assert.Contains("text resultsBestScoreText: " + total + "\n", screen);
 		Assert.Contains("name=\"Flying Penguin\" score=\"" + total + "\"", PlayerPrefs.GetString("LocalScoresClassic", null));
+		Play.Do("unfocus");	// the game is over: nothing to pause
+		Assert.Equal(State.ResultsShowing, game.gameState);
+		Assert.True(Time.fixedDeltaTime > 0);
 
 		screen = Play.Do("press resultsNameField", "type Zed", "press goButton", "wait 0.3", "show");
 		Assert.DoesNotContain("resultsPanel", screen);
@@ -152,6 +162,9 @@ public class GameTests {
 		Assert.Contains("text lifeCount: x3", Play.Show());
 
 		Play.Do("unfocus");
+		Assert.Equal(State.GamePaused, game.gameState);
+		Assert.Equal(0, Time.timeScale);
+		Play.Do("unfocus");	// losing the focus again keeps it paused
 		Assert.Equal(State.GamePaused, game.gameState);
 		Assert.Equal(0, Time.timeScale);
 		Assert.Contains("panel mainMenuPanel", Play.Do("press quitButton", "show"));
@@ -186,6 +199,7 @@ public class GameTests {
 		foreach (BirdHandler b in All<BirdHandler>()) if (b.gameObject.layer == LayerMask.NameToLayer("SpeedBird")) turbo = b;
 		turbo.transform.position = carrier.transform.position;
 		Assert.Contains("sound: turboEngine", Play.Do("wait 0.05"));
+		Assert.True(Mathf.Abs(turbo.rigidbody.velocity.y) < 0.4f);	// a carried pingu brings no push
 		Assert.Same(turbo.GetComponent<BirdCatchedHandler>(), game.controlledBird);
 		Assert.Same(turbo.transform, Play.Find<PinguHandler>().transform.parent);
 		WaitFor(State.UserActionRequired);

@@ -108,6 +108,22 @@ public class RulesTests {
 			Assert.Equal(At(list, i).playedWhen, At(back, i).playedWhen);
 		}
 		Assert.Equal("7", XMLParser.GetGroupAttribute(xml, "scorelist", "baserank"));
+
+		// a name with characters the XML uses comes back as it was
+		mine = new ScoreEntry("Ice_Man \"A=1\" </>");
+		list.AppendCopyAndTrim(mine);
+		back = new ScoreList(new XMLParser().ParseString(list.ToXML("scorelist"), "scorelist", "player"), 10);
+		Assert.Equal(3, back.IndexOf(mine.playerName));
+
+		// a full list keeps its best: a lower newcomer is the one dropped
+		Hashtable[] rows = new Hashtable[ScoreList.ScoreListLength];
+		for (int i = 0; i < rows.Length; i++) rows[i] = Row("P" + i, (1000 - i).ToString());
+		ScoreList full = new ScoreList(rows, ScoreList.ScoreListLength);
+		mine.score = 1;
+		full.AppendCopyAndTrim(mine);
+		Assert.Equal(ScoreList.ScoreListLength, full.Count);
+		Assert.Equal(-1, full.IndexOf(mine.playerName));
+		Assert.Equal(1000 - rows.Length + 1, At(full, full.Count - 1).score);
 	}
 
 	[Fact]
@@ -165,6 +181,16 @@ public class RulesTests {
 
 		ItemArrayHandler fresh = new GameObject("level2").AddComponent<ItemArrayHandler>();
 		Assert.Contains("error in level-description header", Create(fresh, "many\n10,1,0,1,0.1\n"));
+
+		// a bad last line, missing lines or no items at all still make a level
+		Create(fresh, "2\n10,1,0,1,0.1\n20,oops\n");
+		fresh.AutoLoop = true;
+		fresh.NextItem(); fresh.NextItem(); fresh.NextItem();
+		Assert.Equal(15f, fresh.distanceOffset);	// the last good distance plus one step (10/2)
+		Assert.Contains("error in level-description, line #2", Create(fresh, "3\n10,1,0,1,0.1\n"));
+		Create(fresh, "0\n");
+		Assert.Equal(0, fresh.itemCount);
+		Assert.Null(fresh.NextItem());
 	}
 
 	[Fact]
@@ -224,6 +250,9 @@ public class RulesTests {
 			Assert.Equal(1, gs.scoresOnlineTop.baseRank);
 			Assert.Equal("Pen 1", At(gs.scoresOnlineTop, 0).playerName);
 			Assert.Equal(1200, At(gs.scoresOnlineTop, 0).score);
+			gs.playerName = "";	// an empty name only asks
+			Run(gs.FetchOnline());
+			Assert.False(gs.lastConnectFailed);
 
 			// with the server gone the request fails and the lists are dropped
 			server.Stop();
