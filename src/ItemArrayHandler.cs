@@ -73,7 +73,7 @@ public class ItemArrayHandler : MonoBehaviour
 				maxDistanceDelta = (last != null)? last.positionAtDistance / itemCount : 0;
 			}
 			else
-			{ Debug.Log("LevelCreation: error in level-description header..."); }
+			{ items = new Item[0]; Debug.Log("LevelCreation: error in level-description header..."); }
 		}
 	}
 

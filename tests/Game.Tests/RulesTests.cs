@@ -181,6 +181,7 @@ public class RulesTests {
 
 		ItemArrayHandler fresh = new GameObject("level2").AddComponent<ItemArrayHandler>();
 		Assert.Contains("error in level-description header", Create(fresh, "many\n10,1,0,1,0.1\n"));
+		Assert.Equal(0, fresh.itemCount);
 
 		// a bad last line, missing lines or no items at all still make a level
 		Create(fresh, "2\n10,1,0,1,0.1\n20,oops\n");
