@@ -35,9 +35,9 @@ public class BirdCatchedHandler : MonoBehaviour {
 		
 		// setup sounds
 		gameObject.AddComponent<AudioSource>();
-		audio.clip = gameCtrl.birdSounds[1];
+		audio.clip = gameCtrl.birdSounds[(int)GameController.soundTag.MultipleBirds];
 		audio.playOnAwake = audio.loop = false;
-		audio.PlayOneShot(gameCtrl.birdSounds[0]);
+		audio.PlayOneShot(gameCtrl.birdSounds[(int)GameController.soundTag.OneBird]);
 
 		// add rigidbody for physical forces
 		gameObject.AddComponent<Rigidbody>();
@@ -106,7 +106,7 @@ public class BirdCatchedHandler : MonoBehaviour {
 
 		// set animation
 		birdCtrl.PlayAnimationClip(BirdHandler.animTag.Flap);
-		audio.PlayOneShot(gameCtrl.birdSounds[2],power);	
+		audio.PlayOneShot(gameCtrl.birdSounds[(int)GameController.soundTag.Flap],power);	
 		
 		// check if y in [0,maxY], calc quotient ->
 		// decrease impulse if near upper edge
@@ -133,7 +133,7 @@ public class BirdCatchedHandler : MonoBehaviour {
 		
 		// set animation
 		birdCtrl.PlayAnimationClip(BirdHandler.animTag.Flap);
-		audio.PlayOneShot(gameCtrl.birdSounds[2],power);	
+		audio.PlayOneShot(gameCtrl.birdSounds[(int)GameController.soundTag.Flap],power);	
 		
 		// check if y in [0,maxY], calc quotient ->
 		// decrease impulse if near upper edge
@@ -185,7 +185,7 @@ public class BirdCatchedHandler : MonoBehaviour {
 	
 	public void DoThrowPingu(PinguHandler pingu) {
 		if (pingu) {
-			audio.PlayOneShot(gameCtrl.birdSounds[0]);
+			audio.PlayOneShot(gameCtrl.birdSounds[(int)GameController.soundTag.OneBird]);
 			birdCtrl.PlayAnimationClip(BirdHandler.animTag.Land);
 			gameCtrl.controlledBird = null;
 			birdCtrl.catchedPinguCtrl.Launch(birdCtrl.speed*4);
@@ -203,7 +203,7 @@ public class BirdCatchedHandler : MonoBehaviour {
 		}
 		birdCtrl.speed = 0;
 		birdCtrl.PlayAnimationClip(BirdHandler.animTag.Land);
-		audio.PlayOneShot(gameCtrl.birdSounds[3]);
+		audio.PlayOneShot(gameCtrl.birdSounds[(int)GameController.soundTag.Land]);
 		tmpVec3 = transform.position;
 		tmpVec3.y = birdCtrl.floorPosY;
 		transform.position = tmpVec3;

@@ -25,7 +25,7 @@ public class CatapultHandler : MonoBehaviour {
 	
 	private void OnCatapultReady () {
 		_readyToLaunch = true;
-		audio.PlayOneShot(sounds[0]);
+		audio.PlayOneShot(sounds[(int)soundTags.Ready]);
 		gameCtrl.OnPinguReady();
 	}
 	

@@ -561,7 +561,7 @@ public class GameController : MonoBehaviour {
         // get persistence for user settings retrieval
         _eternalFlame = PersistenceHandler.instance;
         if(_eternalFlame != null) {
-            _eternalFlame.musicEnabled = PlayerPrefs.GetInt("MusicEnabled",1) == 1;
+            _eternalFlame.musicEnabled = PlayerPrefs.GetInt(PersistenceHandler.prefsKeyMusicEnabled,1) == 1;
         }
 
         // if the GUI had sounds attached, use the UIManager's camera to attach them to all buttons within it

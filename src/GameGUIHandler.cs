@@ -52,7 +52,7 @@ public class GameGUIHandler : MonoBehaviour {
             if(string.IsNullOrEmpty(guiPlayerNameInput.Text)) {
                 guiPlayerNameInput.Text = gameCtrl.gameScore.playerName;
                 if(string.IsNullOrEmpty(guiPlayerNameInput.Text)) {
-                    guiPlayerNameInput.Text = "Flying Penguin";
+                    guiPlayerNameInput.Text = GameScore.DefaultName;
                 }
             }
             return guiPlayerNameInput.Text;

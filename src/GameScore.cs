@@ -15,7 +15,7 @@ public class GameScore
 
 	public ScoreEntry current;
 
-	string prefsKeyLocalScores = "LocalScoresClassic";
+	string prefsKeyLocalScores = PrefsKeyLocalScoresClassic;
 
 	string scoreURLFormat = ScoreClassicBaseURL;
 	GameObject connectingIcon;
@@ -96,9 +96,9 @@ public class GameScore
 			current.playerName = current.playerName.Substring(0, NameLengthMax);
 		}
 
-		_scoresLocal = new ScoreList(50);
-		_scoresOnline = new ScoreList(50);
-		_scoresOnlineTop = new ScoreList(50);
+		_scoresLocal = new ScoreList(ScoreList.ScoreListLength);
+		_scoresOnline = new ScoreList(ScoreList.ScoreListLength);
+		_scoresOnlineTop = new ScoreList(ScoreList.ScoreListLength);
 		
 		this.mode = modeTag.Classic;
 		FetchLocal();
@@ -305,7 +305,7 @@ public class GameScore
 
 	public string DumpOnlineString()
 	{
-		return _scoresOnline.ToXML("topscore");
+		return _scoresOnline.ToXML(XMLTags.xmlNameTopScores);
 	}
 
 	public void DumpOnline()
@@ -379,19 +379,19 @@ public class GameScore
 					string onlineXml = webRequest.text;
 
 					try {
-						Hashtable[] scoreList = scoreParser.ParseString(onlineXml, "scorelist", "player");
+						Hashtable[] scoreList = scoreParser.ParseString(onlineXml, XMLTags.xmlNameScores, XMLTags.xmlNamePlayer);
 	
 						if (scoreList != null)
 						{
 							_scoresOnline.Clear();
 							_scoresOnline.Fill(scoreList);
-							string tmpString = XMLParser.GetGroupAttribute(onlineXml, "scorelist", "baserank");
+							string tmpString = XMLParser.GetGroupAttribute(onlineXml, XMLTags.xmlNameScores, XMLTags.xmlAttributeBaseRank);
 							if (!String.IsNullOrEmpty(tmpString))
 								_scoresOnline.baseRank = Int32.Parse(tmpString);
 							else
 								_scoresOnline.baseRank = 1;
 							
-							tmpString = XMLParser.GetGroupAttribute(onlineXml, "scorelist", "playerrank");
+							tmpString = XMLParser.GetGroupAttribute(onlineXml, XMLTags.xmlNameScores, XMLTags.xmlAttributePlayerRank);
 							if (!String.IsNullOrEmpty(tmpString))
 								_scoresOnlinePlayerRank = Int32.Parse(tmpString);
 							else
@@ -401,18 +401,18 @@ public class GameScore
 						}
 						scoreList = null;
 						
-						scoreList = scoreParser.ParseString(onlineXml, "topscore", "player");
+						scoreList = scoreParser.ParseString(onlineXml, XMLTags.xmlNameTopScores, XMLTags.xmlNamePlayer);
 						if (scoreList != null)
 						{
 							_scoresOnlineTop.Clear();
 							_scoresOnlineTop.Fill(scoreList);
-							string tmpString = XMLParser.GetGroupAttribute(onlineXml, "topscore", "baserank");
+							string tmpString = XMLParser.GetGroupAttribute(onlineXml, XMLTags.xmlNameTopScores, XMLTags.xmlAttributeBaseRank);
 							if (!String.IsNullOrEmpty(tmpString))
 								_scoresOnlineTop.baseRank = Int32.Parse(tmpString);
 							else
 								_scoresOnlineTop.baseRank = 1;
 							
-							tmpString = XMLParser.GetGroupAttribute(onlineXml, "topscore", "playerrank");
+							tmpString = XMLParser.GetGroupAttribute(onlineXml, XMLTags.xmlNameTopScores, XMLTags.xmlAttributePlayerRank);
 							if (!String.IsNullOrEmpty(tmpString))
 								_scoresOnlineTopPlayerRank = Int32.Parse(tmpString);
 							else
@@ -468,7 +468,7 @@ public class GameScore
 			}
 			PlayerPrefs.SetString(prefsKeyLocalScores, data);
 		}
-		Hashtable[] ht = scoreParser.ParseString(data, "topscore", "player");
+		Hashtable[] ht = scoreParser.ParseString(data, XMLTags.xmlNameTopScores, XMLTags.xmlNamePlayer);
 		_scoresLocal.Clear();
 		_scoresLocal.Fill(ht);
 		int own = _scoresLocal.IndexOf(current.playerName);
@@ -477,12 +477,12 @@ public class GameScore
 
 	void PutLocal()
 	{
-		PlayerPrefs.SetString(prefsKeyLocalScores, _scoresLocal.ToXML("topscore"));
+		PlayerPrefs.SetString(prefsKeyLocalScores, _scoresLocal.ToXML(XMLTags.xmlNameTopScores));
 	}
 
 	public string DumpLocalString()
 	{
-		return _scoresLocal.ToXML("topscore");
+		return _scoresLocal.ToXML(XMLTags.xmlNameTopScores);
 	}
 
 	public void DumpLocal()

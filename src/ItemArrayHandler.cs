@@ -150,7 +150,7 @@ public class ItemArrayHandler : MonoBehaviour
 		
 		for(int i=0; i<items.Length; i++)
 		{
-			items[i].type = (itemType) UnityEngine.Random.Range(0, 6);
+			items[i].type = (itemType) UnityEngine.Random.Range(0, (int)itemType.ITEMTYPE_COUNT);
 			items[i].positionAtHeight = UnityEngine.Random.Range(-maxHeightRange, maxHeightRange);
 			items[i].positionAtDistance = UnityEngine.Random.Range(pos, pos + maxDistanceDelta);
 			items[i].value = UnityEngine.Random.Range(VALUE_MIN, VALUE_MAX);

@@ -153,7 +153,7 @@ public class LaunchController : MonoBehaviour
 	public void OnGameModeButtonPressed()
 	{
 		extendedGameMode = extendedModeButton.Value;
-		PlayerPrefs.SetInt("ExtendedGameMode", (_extendedGameMode)? 1 : 0);
+		PlayerPrefs.SetInt(PersistenceHandler.prefsKeyExtendedGameMode, (_extendedGameMode)? 1 : 0);
 		Debug.Log("Gamemode switched to "+launchScore.mode);
 	}
 
@@ -208,7 +208,7 @@ public class LaunchController : MonoBehaviour
 			eternalFlame.musicEnabled = false;
 			eternalFlame.MusicFadeOut();
 		}
-		PlayerPrefs.SetInt("MusicEnabled", (eternalFlame.musicEnabled)? 1 : 0);
+		PlayerPrefs.SetInt(PersistenceHandler.prefsKeyMusicEnabled, (eternalFlame.musicEnabled)? 1 : 0);
 	}
 
 	public void OnTitlePanelPressed()

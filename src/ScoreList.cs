@@ -27,11 +27,11 @@ public class ScoreList : ArrayList
 		if (src != null) {
 			for (int i = 0; i < src.Length && i < maxCount; i++) {
 				try {
-					ScoreEntry se = new ScoreEntry(src[i]["name"] as string);
-					se.score = int.Parse(src[i]["score"] as string);
-					if (!int.TryParse(src[i]["gamesplayed"] as string,out se.gamesPlayed)) se.gamesPlayed = 0;
+					ScoreEntry se = new ScoreEntry(src[i][XMLTags.xmlAttributePlayerName] as string);
+					se.score = int.Parse(src[i][XMLTags.xmlAttributeScore] as string);
+					if (!int.TryParse(src[i][XMLTags.xmlAttributeGamesPlayed] as string,out se.gamesPlayed)) se.gamesPlayed = 0;
 					try{
-						if (src[i].ContainsKey("playedwhen")) se.playedWhen = src[i]["playedwhen"] as string;
+						if (src[i].ContainsKey(XMLTags.xmlAttributeTimestamp)) se.playedWhen = src[i][XMLTags.xmlAttributeTimestamp] as string;
 					} catch {}  // do not care if not found, playedWhen stays at current time
 					Add(se);
 				} catch {

@@ -439,7 +439,7 @@ public class ScorePanelHandler : MonoBehaviour {
 	}
 	
 	public void OnForwardPressed(){
-		if((int)_mode < 2){
+		if(_mode < modeTag.OnlineTop){
 			mode = (modeTag)((int)mode + 1);
 		}else{
 			mode = modeTag.Local;
