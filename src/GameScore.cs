@@ -356,7 +356,7 @@ public class GameScore
 		
 		if (Application.internetReachability != NetworkReachability.NotReachable)
 		{
-			int scorecode = (current.playerName.Length == 0)? 0 : ((int)current.playerName[score % current.playerName.Length]) * score;
+			int scorecode = (current.playerName.Length == 0)? 0 : current.playerName[score % current.playerName.Length] * score;
 			string req = string.Format(scoreURLFormat, WWW.EscapeURL(DeviceID), WWW.EscapeURL(current.playerName), score, scorecode, current.gamesPlayed, WWW.EscapeURL(DeviceName[deviceIndex]));
 	
 			webRequest = new WWW(req);

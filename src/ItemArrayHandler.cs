@@ -58,7 +58,7 @@ public class ItemArrayHandler : MonoBehaviour
 							items[i].positionAtDistance = float.Parse(foo[0]);
 							items[i].positionAtHeight = float.Parse(foo[1]);
 							items[i].type = (itemType)int.Parse(foo[2]);
-							items[i].isConsumeable = ((int.Parse(foo[3])==1)? true : false);
+							items[i].isConsumeable = int.Parse(foo[3])==1;
 							items[i].value = float.Parse(foo[4]);
 						}
 						catch
@@ -89,7 +89,7 @@ public class ItemArrayHandler : MonoBehaviour
 		pos = 0.0f;
 		iterator = 0;
 
-		maxDistanceDelta = maxDistance / (float)count;
+		maxDistanceDelta = maxDistance / count;
 		items = new Item[count];
 		
 		for(int i=0; i<count; i++)

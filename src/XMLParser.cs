@@ -63,7 +63,7 @@ public class XMLParser {
 			attr = attr.Trim();
 			string[] pairs = attr.Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
 			for (int i = 0; i < pairs.Length; ++i) {
-				string aKeyValuePair = pairs[i].ToString();
+				string aKeyValuePair = pairs[i];
 				
 				// restore the spaces protected inside quoted values
 				aKeyValuePair = aKeyValuePair.Replace(spaceProtector, ' ');
@@ -71,8 +71,8 @@ public class XMLParser {
 				if(aKeyValuePair != "/"){
 					// get key/value from pair
 					string[] simplePair = aKeyValuePair.Split(new char[] {'='}, 2);
-					string key = simplePair[0].ToString();
-					string val  = simplePair[1].ToString();
+					string key = simplePair[0];
+					string val  = simplePair[1];
 					attributes[key] = val.Substring(1, val.Length-2).Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
 				}
 			}
