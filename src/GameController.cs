@@ -339,11 +339,11 @@ public class GameController : MonoBehaviour {
     }
     public void OnPinguCrashed() {
         _gameState = stateTag.PinguCrashed;
-        GameObject panGameOver = Instantiate(pinguDeathPrefab) as GameObject;
-        tmpVec3 = panGameOver.transform.position;
+        GameObject pinguDeath = Instantiate(pinguDeathPrefab) as GameObject;
+        tmpVec3 = pinguDeath.transform.position;
         tmpVec3.x = pingu.transform.position.x;
-        panGameOver.transform.position = tmpVec3;
-        panGameOver.transform.parent = perGameRoot.transform;
+        pinguDeath.transform.position = tmpVec3;
+        pinguDeath.transform.parent = perGameRoot.transform;
         pingu.renderer.enabled = false;
     }
     public void OnPinguLanded() {

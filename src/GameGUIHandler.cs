@@ -123,10 +123,10 @@ public class GameGUIHandler : MonoBehaviour {
             scorePanelCtrl.masterCtrl = this;
             scorePanelCtrl.gameScore = gameCtrl.gameScore;
 
-            Vector3 hiScoreDistPostLocalPos = scorePanelCtrl.transform.position;
+            Vector3 scorePanelPos = scorePanelCtrl.transform.position;
             scorePanelCtrl.transform.parent = ezGuiCtrl.transform;
             scorePanelCtrl.panel.Dismiss();
-            scorePanelCtrl.transform.localPosition = hiScoreDistPostLocalPos;
+            scorePanelCtrl.transform.localPosition = scorePanelPos;
         }
         if(gameCtrl.eternalFlame != null) {
             // If eternal flame persistance is present, use it ...

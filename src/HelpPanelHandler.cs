@@ -58,9 +58,9 @@ public class HelpPanelHandler : MonoBehaviour
 		}
 
 		UIButton[] buttons = gameObject.GetComponentsInChildren<UIButton>();
-		foreach (UIButton i in buttons)
+		foreach (UIButton button in buttons)
 		{
-			i.scriptWithMethodToInvoke = this;
+			button.scriptWithMethodToInvoke = this;
 		}
 
 		panelHeader = textHeader;

@@ -51,15 +51,15 @@ public class ItemArrayHandler : MonoBehaviour
 					thisLine = reader.ReadLine();
 					if (thisLine!=null)
 					{
-						string[] foo = thisLine.Split(descriptionSeparator);
+						string[] fields = thisLine.Split(descriptionSeparator);
 						try
 						{
 							items[i] = new Item();
-							items[i].positionAtDistance = float.Parse(foo[0]);
-							items[i].positionAtHeight = float.Parse(foo[1]);
-							items[i].type = (itemType)int.Parse(foo[2]);
-							items[i].isConsumeable = int.Parse(foo[3])==1;
-							items[i].value = float.Parse(foo[4]);
+							items[i].positionAtDistance = float.Parse(fields[0]);
+							items[i].positionAtHeight = float.Parse(fields[1]);
+							items[i].type = (itemType)int.Parse(fields[2]);
+							items[i].isConsumeable = int.Parse(fields[3])==1;
+							items[i].value = float.Parse(fields[4]);
 						}
 						catch
 						{

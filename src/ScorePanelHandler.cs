@@ -230,10 +230,10 @@ public class ScorePanelHandler : MonoBehaviour {
 				UIListItemContainer uio = scoreScrollList.CreateItem(scrollListItemPrefab.gameObject, r) as UIListItemContainer;
 				uio.data = item;
 	
-				ScoreListEntryHandler txt = uio.gameObject.GetComponent<ScoreListEntryHandler>();
-				txt.rank = r;
-				txt.playerName = item.playerName;
-				txt.score = item.score;
+				ScoreListEntryHandler entryCtrl = uio.gameObject.GetComponent<ScoreListEntryHandler>();
+				entryCtrl.rank = r;
+				entryCtrl.playerName = item.playerName;
+				entryCtrl.score = item.score;
 				++r;
 			}
 			

@@ -6,7 +6,7 @@ public class XMLParser {
 	const char spaceProtector = '\u001f';
 
 	public Hashtable[] ParseString(string xmlstring, string groupname, string itemtag){
-		ArrayList a = new ArrayList();
+		ArrayList items = new ArrayList();
 		
 		xmlstring = RemoveXMLHeaderTag(xmlstring);
 		xmlstring = RemoveXMLDoctypeTag(xmlstring);
@@ -16,11 +16,11 @@ public class XMLParser {
 		if(xmlstring != null){
 			for (Hashtable attributes = GetElementAttributes(xmlstring, itemtag); attributes != null; attributes = GetElementAttributes(xmlstring, itemtag))
 			{
-				a.Add(attributes);
+				items.Add(attributes);
 				xmlstring = RemoveItemTag(xmlstring, itemtag);
 			}
 			
-			return a.ToArray(typeof(Hashtable)) as Hashtable[];
+			return items.ToArray(typeof(Hashtable)) as Hashtable[];
 		}
 		return null;
 	}
