@@ -139,16 +139,16 @@ public class GameScore
 		bool isNewLocalHighscore = true;
 		int oldScoreIndex = -1;
 		
-		foreach(ScoreEntry oldScoreEntries in _scoresLocal)
+		foreach(ScoreEntry oldScoreEntry in _scoresLocal)
 		{
-			if(oldScoreEntries.playerName == current.playerName)
+			if(oldScoreEntry.playerName == current.playerName)
 			{
-				current.score = oldScoreEntries.score;
+				current.score = oldScoreEntry.score;
 				
-				if(oldScoreEntries.score < newScore)
+				if(oldScoreEntry.score < newScore)
 				{
 					current.score = newScore;
-					oldScoreIndex = _scoresLocal.IndexOf(oldScoreEntries);
+					oldScoreIndex = _scoresLocal.IndexOf(oldScoreEntry);
 				}
 				else
 				{

@@ -1,8 +1,5 @@
 using UnityEngine;
 
 public class ItemHandler : MonoBehaviour
-{ 
-	public ItemHandler()
-	{
-	}
+{
 }
